@@ -314,6 +314,7 @@ public class Aerodynamics : MonoBehaviour {
         StartCoroutine(CastVerticalRay());
         StartCoroutine(CastVbodyRay());
         StartCoroutine(IProccessScary());
+        StartCoroutine(DiveCheckButton());
         restartLevel();
         System.GC.Collect();
 	}
@@ -379,7 +380,7 @@ public class Aerodynamics : MonoBehaviour {
         
 
         target.constraints = groundedConstraints;
-        CamFollowWork.isSpotting = false;
+        mainCam.GetComponent<CamSmoothFollow>().isFixedToPos = false;
         if (LevelsData.playerPos != Vector3.zero)
         {
             target.position = LevelsData.playerPos;
@@ -1440,7 +1441,7 @@ public class Aerodynamics : MonoBehaviour {
         {
             sounds.FlyAway();
             ui.setFinalScreen(false, nuts, badNuts, nutsSpawned, landingsCount, flyByCount, proxFlying);
-            CamFollowWork.isSpotting = true;
+            mainCam.GetComponent<CamSmoothFollow>().isFixedToPos = true;
         }
 
         gameState = state;
