@@ -63,7 +63,7 @@ static class Example
         Make("World").AddComponent<CreateWorld>();
 
         // Nuts along the course: good ones, and a bad one.
-        Vector3[] nuts = { new Vector3(272f, 352f, 0f), new Vector3(335f, 331f, 0f), new Vector3(420f, 205f, 0f) };
+        Vector3[] nuts = { new Vector3(238f, 339f, 0f), new Vector3(289f, 304f, 0f), new Vector3(462f, 180f, 0f) };
         for (int i = 0; i < nuts.Length; i++)
         {
             GameObject nut = Make("Nut" + i, null, i == 1 ? "WastedNut" : "nuts");
@@ -87,7 +87,7 @@ static class Example
         GameObject squirrel = Make("Squirrel");
         squirrel.transform.position = LevelsData.playerPos;
         Rigidbody body = squirrel.AddComponent<Rigidbody>();
-        body.mass = 10f;
+        body.mass = 5f;
         Box(squirrel, new Vector3(1f, 1f, 1f));
         squirrel.AddComponent<gyroControl>();
 
@@ -136,20 +136,17 @@ static class Example
         Aerodynamics aero = squirrel.AddComponent<Aerodynamics>();
         aero.target = body;
         aero.mainCam = camera;
-        aero.Sx = 0.3f;
-        aero.Sy = 8f;
+        aero.Sx = 0.15f;
+        aero.Sy = 4f;
         aero.E = 100f;
         aero.model = Make("Model", squirrel.transform).transform;
         aero.animBody = aero.model.gameObject.AddComponent<Animator>();
         aero.tail = Make("Tail", aero.model).transform;
         aero.animTail = aero.tail.gameObject.AddComponent<Animator>();
-        aero.tailTrim = Make("TailTrim", aero.tail).transform;
         aero.chest = Make("Chest", aero.model).transform;
         aero.masterFloor = Make("MasterFloor", squirrel.transform).transform;
         aero.collid = Make("Collider", squirrel.transform).transform;
         aero.spawner = Make("Spawner").transform;
-        aero.trimNut = Make("TrimNut", squirrel.transform).transform;
-        aero.boostParticle = Make("Boost", squirrel.transform);
         aero.furMat = Make("Fur", aero.model).AddComponent<Renderer>();
         aero.furMat.sharedMaterial = new Material();
         aero.dustParticle = Make("Dust", squirrel.transform).AddComponent<ParticleSystem>();
@@ -162,8 +159,8 @@ static class Example
         aero.windSoundClip = Clips("wind", 1)[0];
 
         // Cloud markers along the course in front of the camera, every third one on the back layer.
-        float[] courseX = { 150f, 200f, 260f, 330f, 400f, 470f, 540f, 620f, 700f, 780f, 860f, 940f };
-        float[] courseY = { 495f, 430f, 365f, 335f, 320f, 245f, 180f, 165f, 150f, 100f, 85f, 60f };
+        float[] courseX = { 150f, 180f, 210f, 260f, 300f, 360f, 420f, 500f, 590f, 680f, 760f, 840f };
+        float[] courseY = { 470f, 380f, 340f, 335f, 290f, 215f, 190f, 165f, 115f, 85f, 60f, 35f };
         for (int i = 0; i < courseX.Length; i++)
         {
             bool back = i % 3 == 2;
@@ -190,12 +187,12 @@ static class Example
         {
             // Run off the platform, dive for speed, tap the pitch to hold the sink rate, then a roll
             // and the Jump key's dive; the HUD's laser button on the way, and a bird ahead.
-            Input.SetAxis("Horizontal", second <= 3 || second == 19 ? 1f : 0f);
-            Input.SetAxis("Vertical", second == 7 ? -0.2f : 0f);
-            Input.SetButton("Jump", second == 22);
-            if (second == 12) aero.LaserPressed();
-            if (second == 14) aero.LaserReleased();
-            if (second == 17) PoolManager.Pools["Birds"].Spawn("Bird", body.position + new Vector3(60f, 0f, 0f), Quaternion.LookRotation(Vector3.left));
+            Input.SetAxis("Horizontal", second <= 5 || second == 25 ? 1f : 0f);
+            Input.SetAxis("Vertical", second == 13 ? -0.2f : 0f);
+            Input.SetButton("Jump", second == 28);
+            if (second == 18) aero.LaserPressed();
+            if (second == 20) aero.LaserReleased();
+            if (second == 23) PoolManager.Pools["Birds"].Spawn("Bird", body.position + new Vector3(60f, 0f, 0f), Quaternion.LookRotation(Vector3.left));
             PlayerLoop.Run(1f);
             Console.WriteLine("{0,3}s  pos {1}  {2} | {3} | nuts {4} | {5} | {6} | {7}", second, body.position,
                 ui.speedLabel.text, ui.energyLabel.text, ui.nutsLabel.text, ui.flyByLabel.text, ui.windLabel.text,

@@ -100,6 +100,7 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         const float touching = 0.01f;
+        const float friction = 0.6f;
         internal static readonly HashSet<Tuple<Collider, Collider>> contacts = new HashSet<Tuple<Collider, Collider>>();
 
         static List<Collider> Colliders() { return PlayerLoop.Live<Collider>().Where(c => c.enabled).ToList(); }
@@ -133,7 +134,10 @@ namespace UnityEngine
             contacts.UnionWith(now);
         }
 
-        /// <summary>Moves the body out along the axis of least penetration and stops it going further in.</summary>
+        /// <summary>
+        /// Moves the body out along the axis of least penetration and stops it going further in; the
+        /// stop's impulse brakes the sliding velocity by the friction coefficient.
+        /// </summary>
         static void PushOut(Rigidbody body, Vector3 lo, Vector3 hi)
         {
             float[] depth = { lo.x, hi.x, lo.y, hi.y, lo.z, hi.z };
@@ -142,7 +146,10 @@ namespace UnityEngine
             Vector3 axis = new Vector3(k / 2 == 0 ? 1 : 0, k / 2 == 1 ? 1 : 0, k / 2 == 2 ? 1 : 0) * (k % 2 == 0 ? 1f : -1f);
             body.position += axis * depth[k];
             float into = Vector3.Dot(body.velocity, axis);
-            if (into < 0f) body.velocity -= axis * into;
+            if (into >= 0f) return;
+            body.velocity -= axis * into;
+            Vector3 slide = body.velocity - axis * Vector3.Dot(body.velocity, axis);
+            body.velocity -= slide.normalized * Math.Min(slide.magnitude, -into * friction);
         }
 
         static void Send(Tuple<Collider, Collider> pair, string phase)
