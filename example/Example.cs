@@ -185,8 +185,8 @@ static class Example
 
         for (int second = 1; second <= 180 && aero.gameState == Aerodynamics.GameState.progress; second++)
         {
-            // Run off the platform, dive for speed, tap the pitch to hold the sink rate, then a roll
-            // and the Jump key's dive; the HUD's laser button on the way, and a bird ahead.
+            // Run off the platform, dive for speed, lift the nose a little, then a roll and the Jump
+            // key's dive; the HUD's laser button on the way, and a bird ahead.
             Input.SetAxis("Horizontal", second <= 5 || second == 25 ? 1f : 0f);
             Input.SetAxis("Vertical", second == 13 ? -0.2f : 0f);
             Input.SetButton("Jump", second == 28);
