@@ -38,8 +38,7 @@ namespace UnityEngine
         public int GetInteger(string name) { int v; ints.TryGetValue(StringToHash(name), out v); return v; }
         public void SetTrigger(int id) { triggers.Add(id); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void ResetTrigger(string name) { triggers.Remove(StringToHash(name)); }
-        /// <summary>For a trigger: whether it is set and not yet reset.</summary>
+        /// <summary>For a trigger: whether it has been set.</summary>
         public bool GetBool(string name) { return triggers.Contains(StringToHash(name)); }
         public void Play(string stateName) { state.nameHash = StringToHash(stateName); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }

@@ -85,8 +85,6 @@ namespace UnityEngine
     public class Collision
     {
         public GameObject gameObject;
-        public Collider collider;
-        public Vector3 relativeVelocity;
     }
 
     public struct RaycastHit
@@ -161,10 +159,8 @@ namespace UnityEngine
                 b.gameObject.SendMessage("OnTrigger" + phase, a);
                 return;
             }
-            Vector3 va = a.rigidbody != null ? a.rigidbody.velocity : Vector3.zero;
-            Vector3 vb = b.rigidbody != null ? b.rigidbody.velocity : Vector3.zero;
-            a.gameObject.SendMessage("OnCollision" + phase, new Collision { gameObject = b.gameObject, collider = b, relativeVelocity = va - vb });
-            b.gameObject.SendMessage("OnCollision" + phase, new Collision { gameObject = a.gameObject, collider = a, relativeVelocity = vb - va });
+            a.gameObject.SendMessage("OnCollision" + phase, new Collision { gameObject = b.gameObject });
+            b.gameObject.SendMessage("OnCollision" + phase, new Collision { gameObject = a.gameObject });
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
