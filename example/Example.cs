@@ -127,7 +127,9 @@ static class Example
         cam.transform.position = LevelsData.playerPos + new Vector3(0f, 5f, -10f);
         Camera camera = cam.AddComponent<Camera>();
         camera.farClipPlane = 3000f;
-        cam.AddComponent<CamSmoothFollow>().targetRigid = body;
+        CamSmoothFollow follow = cam.AddComponent<CamSmoothFollow>();
+        follow.targetRigid = body;
+        follow.followVelocity = false;  // a side view: the squirrel's heading, not its flight path
         CloudLOD lod = cam.AddComponent<CloudLOD>();
         lod.statLabel = Label("CloudStat", hud);
         CloudLOD.mainClouds = 4;

@@ -1092,8 +1092,13 @@ public class Aerodynamics : MonoBehaviour {
         }
     }
 
+    bool afterAirbornProcess = false;
+
     IEnumerator AfterAirborn()
     {
+        // One easing at a time: the ground poll asks again every 0.1 s while the phase stays.
+        if (afterAirbornProcess) yield break;
+        afterAirbornProcess = true;
         // posLerpConst eases from its current value toward 1.1 and stops once past 0.5. This
         // smooths the model back from ground offset to flight follow.
         while (posLerpConst < 0.5f)
@@ -1101,6 +1106,7 @@ public class Aerodynamics : MonoBehaviour {
             posLerpConst = Mathf.Lerp(posLerpConst, 1.1f, 0.01f);
             yield return new WaitForSeconds(0.01f);
         }
+        afterAirbornProcess = false;
         flightPhase = FlightPhases.flight;
         touchType = TouchdownTypes.idle;
         posLerpConst = 1f;
@@ -1388,7 +1394,7 @@ public class Aerodynamics : MonoBehaviour {
     {
         float windMag = 0f;
 
-        while (true)
+        while (gameState == GameState.progress)
         {
             ui.setSpd(VbMag, VeMag, Ve.y, alpha);
             ui.setEnergy(E);

@@ -46,6 +46,8 @@ public class BirdFly : MonoBehaviour {
 
         // Clears any tumble left from a hit in the bird's previous use.
         rot = Quaternion.identity;
+        // A reused bird counts its visibility checks anew.
+        tout = 5;
 
         Invoke("CheckVisibility", 3);
     }

@@ -110,6 +110,8 @@ public class CamSmoothFollow : MonoBehaviour
 		lastPos = target.position;
 		if(!followVelocity)
 		wantedRotationAngle = target.eulerAngles + angleOffset;
+		else
+		wantedRotationAngle = Quaternion.LookRotation(currentVelocity).eulerAngles + angleOffset;
 
 		// Set the position of the camera on the x-z plane to:
 		// distance meters behind the target

@@ -351,6 +351,10 @@ public class FlightTests : FlightTest
         PlayerLoop.Run(2f);
         Assert.Equal(Aerodynamics.GameState.successEnd, aero.gameState);
         Assert.Equal("Level complete", ui.finalTitleLabel.text);
+
+        body.position = new Vector3(2000f, 19f, 0f);  // the round is over: no later failure
+        PlayerLoop.Run(0.2f);
+        Assert.Equal("Level complete", ui.finalTitleLabel.text);
     }
 
     [Fact]

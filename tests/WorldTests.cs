@@ -39,6 +39,11 @@ public class WorldTests : SceneTest
         PlayerLoop.Frame();
         Assert.Equal(before, cam.position);
         Assert.True(Vector3.Angle(cam.forward, target.position - cam.position) < 0.5f);
+
+        follow.isFixedToPos = false;
+        target.velocity = new Vector3(0f, 0f, 30f);  // heading now +z, yaw 0
+        PlayerLoop.Run(2f);
+        Assert.True(Vector3.Angle(Vector3.forward, new Vector3(cam.forward.x, 0f, cam.forward.z)) < 10f);
     }
 
     static CloudLOD Lod(out Camera cam)
@@ -255,5 +260,8 @@ public class WorldTests : SceneTest
         Assert.True(bird.renderer.isVisible);
         PlayerLoop.Run(0.3f);
         Assert.False(bird.gameObject.activeSelf, "five checks: 3 s, then every 2 s");
+        bird = PoolManager.Pools["Birds"].Spawn("Bird", new Vector3(0f, 0f, 10f), Quaternion.identity);
+        PlayerLoop.Run(3.1f);
+        Assert.True(bird.gameObject.activeSelf, "a reused bird counts its checks anew");
     }
 }
