@@ -290,9 +290,8 @@ public class Aerodynamics : MonoBehaviour {
         Vector4 tempVec = Vector4.zero;
         windMap = new Texture2D(4, 4);
         TextAsset textimg = (TextAsset)Resources.Load(LevelsData.currentWindName);
-        byte[] imgBuf = textimg.bytes;
 
-        windMap.LoadImage(imgBuf);
+        windMap.LoadImage(textimg.bytes);
         // Sampling assumes the wind image is at least 512×512. LoadImage resizes windMap to the
         // image, and GetPixel clamps or wraps when the image is smaller.
         for (int i = 0; i < 512; i++)
@@ -307,7 +306,7 @@ public class Aerodynamics : MonoBehaviour {
             }
         }
 
-        furMat.sharedMaterial.mainTexture = (Texture)Resources.Load<Texture2D>("CrazySquirrel_" + (int)PlayerPrefs.GetInt("fur", 0));
+        furMat.sharedMaterial.mainTexture = Resources.Load<Texture2D>("CrazySquirrel_" + PlayerPrefs.GetInt("fur", 0));
 
         StartCoroutine(SoundWarnings());
         StartCoroutine(InterfaceUpdate());
@@ -481,7 +480,7 @@ public class Aerodynamics : MonoBehaviour {
         model.localPosition = modelPos;
 
 
-        float rotX = 45f * Aerodynamics.lSin(modelFullRotX);
+        float rotX = 45f * lSin(modelFullRotX);
         tail.localRotation =  Quaternion.Euler(0, tailAngle + brakeTailRotation, -0.75f * (modelRotX) + rotX);
 
         minimapCone.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(-Ve.x, Ve.y) * Mathf.Rad2Deg);
@@ -582,7 +581,7 @@ public class Aerodynamics : MonoBehaviour {
 
         // Phases above flight are ground states (touchdown, roll, ready, crash, standup). In
         // these, roll is disabled and running is gated by forbidRun.
-        if ((int)flightPhase > 1)
+        if (flightPhase > FlightPhases.flight)
         {
             rollAxis = 0;
             runAxis = Mathf.Clamp(runAxis, -0.4f, 1f) * forbidRun;
@@ -622,7 +621,7 @@ public class Aerodynamics : MonoBehaviour {
         windCoord = target.position * 0.1f;
         // Once the round has ended, sampling stops and the last wind value is kept. This avoids
         // out-of-range reads after the player leaves the map.
-        if (gameState == 0) {
+        if (gameState == GameState.progress) {
             windRaw.x = windX[(int)windCoord.x, (int)windCoord.y];
             windRaw.y = windY[(int)windCoord.x, (int)windCoord.y];
         }
@@ -889,7 +888,7 @@ public class Aerodynamics : MonoBehaviour {
     public void MakeAngry()
     {
         int angryType = Random.Range(0, 2);
-        animBody.SetFloat(animID_angryType, (float)angryType);
+        animBody.SetFloat(animID_angryType, angryType);
         animBody.SetTrigger(animID_angry);
         sounds.StartAngry();
         makeAngry = false;
@@ -932,7 +931,7 @@ public class Aerodynamics : MonoBehaviour {
     }
 
     public void ScaryEnable() {
-        animBody.SetTrigger("trigScary");
+        animBody.SetTrigger(animID_scary);
     }
 
     IEnumerator PlayerStandUp()
@@ -1211,7 +1210,7 @@ public class Aerodynamics : MonoBehaviour {
         {
             if (isVbRay && happyHit.collider.gameObject.layer != layerNuts && VbMag > 20f) {
                 int scaryType = sounds.StartScary();
-                animBody.SetFloat(animID_scaryType, (float)scaryType);
+                animBody.SetFloat(animID_scaryType, scaryType);
                 animBody.SetTrigger(animID_scary);
                 
 				yield return new WaitForSeconds(2f);
@@ -1392,16 +1391,13 @@ public class Aerodynamics : MonoBehaviour {
 
     IEnumerator InterfaceUpdate()
     {
-        float windMag = 0f;
-
         while (gameState == GameState.progress)
         {
             ui.setSpd(VbMag, VeMag, Ve.y, alpha);
             ui.setEnergy(E);
             ui.setFlyBy(landingsCount, flyByCount, proxFlying);
             ui.setPosIndy(Mathf.Clamp(target.transform.position.z, -9.9f, 9.9f));
-            windMag = wind.magnitude;
-            ui.setWind(windMag);
+            ui.setWind(wind.magnitude);
 
             // minimap update
             Vector4 scalePos = Vector4.zero;

@@ -118,8 +118,7 @@ public class CamSmoothFollow : MonoBehaviour
 
 		float wantedHeight = target.position.y + height- 0.2f*clampedAlt;
 
-		Vector3 currentRotation=Vector3.zero;
-		currentRotation=localTransform.eulerAngles;
+		Vector3 currentRotation=localTransform.eulerAngles;
 		// Pitch is zeroed so only yaw is damped; the camera's tilt comes from LookAt below.
 		currentRotation.x = 0;
 

@@ -83,12 +83,12 @@ public class CloudRT : MonoBehaviour
         isFadingOut = false;
         isFadingIn = true;
         // Steps scale with the remaining opacity; from 0 that is 20 steps of 0.05 s, about 1 s.
-        var step = (int)((20f - transpValue * 20f) / 1f);
+        var step = (int)(20f - transpValue * 20f);
         // Setting isFadingIn false from FadeOut ends this loop on its next pass.
         while (isFadingIn)
         {
             transpValue += 0.05f;
-            cloudMat.SetFloat("_trp", transpValue);
+            cloudMat.SetFloat(shadPropID, transpValue);
             if (step <= 0)
             {
                 isFadingIn = false;
@@ -109,7 +109,7 @@ public class CloudRT : MonoBehaviour
         // cancels the despawn.
         var timer = 40;
         // From full opacity: 20 fade steps plus the 40-step hold.
-        var step = (int)(transpValue * 20f / 1f) + timer;
+        var step = (int)(transpValue * 20f) + timer;
         while (isFadingOut)
         {
             if (timer > 0)

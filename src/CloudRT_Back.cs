@@ -80,7 +80,7 @@ public class CloudRT_Back : MonoBehaviour
         isFadingOut = false;
         isFadingIn = true;
         // From 0 opacity this gives 20 steps of 0.05 s.
-        var step = (int)((20f - transpValue * 20f) / 1f);
+        var step = (int)(20f - transpValue * 20f);
         while (isFadingIn)
         {
             transpValue += 0.05f;
@@ -104,7 +104,7 @@ public class CloudRT_Back : MonoBehaviour
         // Hold of 40 steps, about 2 s, before opacity starts dropping.
         var timer = 40;
         // Total steps are the hold plus 20 times the current opacity.
-        var step = (int)(transpValue * 20f / 1f) + timer;
+        var step = (int)(transpValue * 20f) + timer;
         while (isFadingOut)
         {
             if (timer > 0)

@@ -38,13 +38,13 @@ public class SmokeVisual : MonoBehaviour {
 	void Update () {
         // Width is 0.0001 × speed², so a speed of 100 gives sqrMagnitude 10000 and a start width
         // of 1.
-        float temp = 0.0001f * V2body;
-        sp_L1_trail.startWidth = 1 * temp;
+        float width = 0.0001f * V2body;
+        sp_L1_trail.startWidth = width;
         // End width gets a new 0.1–3× factor every frame, so the trail tip flickers.
-        sp_L1_trail.endWidth = 1 * temp * Random.Range(0.1f, 3);
+        sp_L1_trail.endWidth = width * Random.Range(0.1f, 3);
 
-        sp_R1_trail.startWidth = 1 * temp;
-        sp_R1_trail.endWidth = 1 * temp * Random.Range(0.1f, 3);
+        sp_R1_trail.startWidth = width;
+        sp_R1_trail.endWidth = width * Random.Range(0.1f, 3);
 
     }
 
