@@ -56,7 +56,7 @@ public class Aerodynamics : MonoBehaviour {
     public Animator animTail;
 
     RaycastHit groundHit;
-    RaycastHit happyHit;
+    RaycastHit obstacleHit;
     bool isVbRay = false;
     bool isLaser = false;
 
@@ -592,19 +592,19 @@ public class Aerodynamics : MonoBehaviour {
         float deltaRight = posRightMax - currentZ;
         // These factors fade the sideways push to zero as z nears the ±10 limits. For example, 1
         // unit from a limit gives 0.1.
-        float leftNoize = Mathf.Clamp(0.1f * (deltaLeft * deltaLeft), 0f, 1f);
-        float rightNoize = Mathf.Clamp(0.1f * (deltaRight * deltaRight), 0f, 1f);
+        float leftFade = Mathf.Clamp(0.1f * (deltaLeft * deltaLeft), 0f, 1f);
+        float rightFade = Mathf.Clamp(0.1f * (deltaRight * deltaRight), 0f, 1f);
 
 
         Zforce = -0.1f * rollAxis;
         if (rollAxis > 0)
         {
-            Zforce *= leftNoize;
+            Zforce *= leftFade;
         }
 
         if (rollAxis < 0)
         {
-            Zforce *= rightNoize;
+            Zforce *= rightFade;
         }
 
         modelRotX = Mathf.Lerp(modelRotX, rollAxis * (-45f), 0.1f);
@@ -1169,10 +1169,10 @@ public class Aerodynamics : MonoBehaviour {
         int noizeByp = 1;
         while (true)
         {
-            if (Physics.Raycast(target.position, Ve.normalized, out happyHit, VbMag * 2.5f))
+            if (Physics.Raycast(target.position, Ve.normalized, out obstacleHit, VbMag * 2.5f))
             {
                 isVbRay = true;
-                if (happyHit.collider.gameObject.layer != layerNuts)
+                if (obstacleHit.collider.gameObject.layer != layerNuts)
                 {
                     // An obstacle ahead within 2.5 s of travel brakes only above 20 speed,
                     // reaching full brake at 30.
@@ -1208,7 +1208,7 @@ public class Aerodynamics : MonoBehaviour {
     {
         while (true)
         {
-            if (isVbRay && happyHit.collider.gameObject.layer != layerNuts && VbMag > 20f) {
+            if (isVbRay && obstacleHit.collider.gameObject.layer != layerNuts && VbMag > 20f) {
                 int scaryType = sounds.StartScary();
                 animBody.SetFloat(animID_scaryType, scaryType);
                 animBody.SetTrigger(animID_scary);

@@ -80,24 +80,24 @@ public class CrowGroup : MonoBehaviour {
 	private void Start() {		
 		// Each bird's circle radius is drawn from _radius/2 to _radius. The default 200 gives
 		// 100–200.
-		float doubleRadius = _radius / 2.0f;
+		float halfRadius = _radius / 2.0f;
 
 		birds = new List<GameObject>();
 
 		// Spreads birds evenly around the circle, 2π/10 apart by default. Each is then jittered by
 		// up to ±π/2.
-		float speedVariation = PI_MUL_2 / _instances;
+		float angleStep = PI_MUL_2 / _instances;
 		for (int i = 0; i < _instances; i++) {
 			// The path is relative to a Resources folder. The prefab must carry a Crow component.
 			GameObject bird = (GameObject)Instantiate(Resources.Load(PREFAB_BASE_PATH + (_forceLowPoly ? "CrowLowPoly" : "CrowLOD")));
 			bird.name = BIRD_NAME + i;
 			bird.transform.parent = transform;
 			
-			float initialAngle = speedVariation * i + Random.value * PI_DIV_2 - Random.value * PI_DIV_2;
+			float initialAngle = angleStep * i + Random.value * PI_DIV_2 - Random.value * PI_DIV_2;
 			// Each speed is drawn from _speed to 1.5 × _speed.
 			float initialSpeed = _speed + Random.value * _speed / 2.0f;
 
-			bird.GetComponent<Crow>().Setup(initialAngle, initialSpeed, doubleRadius + Random.value * doubleRadius, _heightVariation);
+			bird.GetComponent<Crow>().Setup(initialAngle, initialSpeed, halfRadius + Random.value * halfRadius, _heightVariation);
 			birds.Add(bird);
 		}
 	}
